@@ -148,6 +148,6 @@ namespace QBFC13Lib
 
     public class Response
     {
-        public string StatusMessage;
+        public string StatusMessage { get; set; }
     }
 }
