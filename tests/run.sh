@@ -4,6 +4,7 @@
 set -u
 exe="$(cd "$(dirname "$0")/.." && pwd)/src/bin/Release/net48/QbookSLP.exe"
 cd "$(mktemp -d)"
+unset QB_COMPANY_FILE
 passed=0 failed=0
 
 # check NAME GOT WANT
