@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.IO;
+using System.Globalization;
 using QBFC13Lib;
 
 namespace QbookSLP
@@ -72,7 +73,7 @@ namespace QbookSLP
                     num = ln.Substring(0, 7) + "." + ln.Substring(7, 2);
                 }
                 // An unparseable amount leaves 0 in the array, and the line is still posted.
-                double.TryParse(num, out gl_amt[i]);
+                double.TryParse(num, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out gl_amt[i]);
                 gl_acct[i] = arr[2].TrimEnd();
             }
 

@@ -28,6 +28,10 @@ entry=$'2026-12-01\tSLP\tDebit\tCash\t1000.00\t@\n2026-12-01\tSLP\tCredit\tSales
 check "post to the named company file" "$(run '' US lines.txt 3 2026-12-01 Store named.txt)" 0
 check "named company file" "$(cat named.txt)" "${entry//@/Store}"
 
+touch comma.txt
+check "post under a culture with a decimal comma" "$(export LC_ALL=de_DE.UTF-8 2>/dev/null; run '' US lines.txt 3 2026-12-01 Store comma.txt)" 0
+check "amounts under a culture with a decimal comma" "$(cat comma.txt)" "${entry//@/Store}"
+
 check "post to the open company file" "$(QB_COMPANY_FILE=open.txt run '' US lines.txt 3 2026-12-01 None)" 0
 check "open company file" "$(cat open.txt)" "${entry//@/}"
 
