@@ -109,6 +109,7 @@ namespace QbookSLP
             catch (Exception)
             {
                 MessageBox.Show("ERROR: QuickBooks is not open.", "Yikes!");
+                sessionManager.CloseConnection();
                 Environment.Exit(3);
             }
 
@@ -155,6 +156,8 @@ namespace QbookSLP
                 if (stat != "Status OK")
                 {
                     MessageBox.Show(stat, "Something went wrong.");
+                    sessionManager.EndSession();
+                    sessionManager.CloseConnection();
                     // The exit codes 1 to 5 tell the caller which stage failed; 0 means the entry
                     // was accepted.
                     Environment.Exit(4);
@@ -164,6 +167,8 @@ namespace QbookSLP
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString(), "Yikes!");
+                sessionManager.EndSession();
+                sessionManager.CloseConnection();
                 Environment.Exit(5);
             }
 
