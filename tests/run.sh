@@ -22,13 +22,12 @@ run() {
 }
 
 printf '1~000100000 ~Cash         \n2~000123456 ~Sales\n2~000023456-~Returns   \n' > lines.txt
-touch named.txt open.txt
+touch named.txt open.txt comma.txt
 entry=$'2026-12-01\tSLP\tDebit\tCash\t1000.00\t@\n2026-12-01\tSLP\tCredit\tSales\t1234.56\t@\n2026-12-01\tSLP\tCredit\tReturns\t-234.56\t@'
 
 check "post to the named company file" "$(run '' US lines.txt 3 2026-12-01 Store named.txt)" 0
 check "named company file" "$(cat named.txt)" "${entry//@/Store}"
 
-touch comma.txt
 check "post under a culture with a decimal comma" "$(export LC_ALL=de_DE.UTF-8 2>/dev/null; run '' US lines.txt 3 2026-12-01 Store comma.txt)" 0
 check "amounts under a culture with a decimal comma" "$(cat comma.txt)" "${entry//@/Store}"
 
