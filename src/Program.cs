@@ -81,7 +81,7 @@ namespace QbookSLP
             QBSessionManager sessionManager;
             IMsgSetRequest requestMsgSet;
             IJournalEntryAdd journalEntryAdd;
-            IORJournalLineList journalDebitLines;
+            IORJournalLineList journalLines;
 
             // init QBFC
             sessionManager = new QBSessionManager();
@@ -116,14 +116,14 @@ namespace QbookSLP
             // request
             requestMsgSet = sessionManager.CreateMsgSetRequest(msgset, 2, 0);
             journalEntryAdd = requestMsgSet.AppendJournalEntryAddRq();
-            journalDebitLines = journalEntryAdd.ORJournalLineList;
+            journalLines = journalEntryAdd.ORJournalLineList;
 
             for (int i = 0; i < li_count; i++)
             {
-                var debitLine = journalDebitLines.Append();
+                var journalLine = journalLines.Append();
                 if (dr_cr[i] == 2) // credit
                 {
-                    var glCredit = debitLine.JournalCreditLine;
+                    var glCredit = journalLine.JournalCreditLine;
                     glCredit.TxnLineID.SetEmpty();
                     glCredit.AccountRef.FullName.SetValue(gl_acct[i]);
                     glCredit.Amount.SetValue(gl_amt[i]);
@@ -135,7 +135,7 @@ namespace QbookSLP
 
                 else // debit
                 {
-                    var glDebit = debitLine.JournalDebitLine;
+                    var glDebit = journalLine.JournalDebitLine;
                     glDebit.TxnLineID.SetEmpty();
                     glDebit.AccountRef.FullName.SetValue(gl_acct[i]);
                     glDebit.Amount.SetValue(gl_amt[i]);
