@@ -41,7 +41,6 @@ namespace QbookSLP
             }
 
             // declare variables
-            string qbconn;
             var dr_cr = new Int16[li_count];
             var gl_amt = new double[li_count];
             var gl_acct = new string[li_count];
@@ -96,8 +95,7 @@ namespace QbookSLP
                 // null, which uses the file currently open.
                 if (args.Length == 6)
                 {
-                    qbconn = args[5];
-                    sessionManager.BeginSession(qbconn, connectionMode);
+                    sessionManager.BeginSession(args[5], connectionMode);
                 }
                 else
                 {
